@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using Brimerel.MIP.Platform.Domain;
+using Brimerel.MIP.Platform.Instrument;
+using Brimerel.MIP.Reader.Domain;
+
+namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
+{
+    /// <summary>
+    /// This class defines the executable behavior of a unloading a plate (all the way out) within the Multiskan FC protocol.
+    /// </summary>
+    public class ExecutablePlateOutStep : ExecutableMultiskanFCStepBase
+    {
+        /// <summary>
+        /// Type Constructor. Sets the maximum number of wells for each command. Converts the <see cref="IProtocolStep"/> to a specific type.
+        /// </summary>
+        /// <param name="domainStep">The current domain step being executed</param>
+        /// <param name="singleCmdMaxLength">The allowable number of characters for a single command</param>
+        /// <param name="defaultTimer"></param>
+        public ExecutablePlateOutStep(IProtocolStep domainStep, uint singleCmdMaxLength, uint defaultTimer) : base(domainStep, singleCmdMaxLength, defaultTimer)
+        {
+            // nothing
+        }
+
+        /// <summary>
+        /// Creates and returns a collection of instrument commands representing the step
+        /// </summary>
+        /// <returns>Collection of the instrument commands</returns>
+        protected override IEnumerable<ICommandInformation> CreateCommands()
+        {
+            return new List<ICommandInformation>
+                                          {
+                                              CreatePlateOutCmd()
+                                          };
+        }
+        private static ICommandInformation CreatePlateOutCmd()
+        {
+            CommandType commandType;
+            string commandString;
+            InstrumentCmdParser.ParseCmdPlateOut(out commandType, out commandString);
+            return new CommandInformation { CommandType = commandType, CommandString = commandString };
+        }
+    }
+}
