@@ -6,7 +6,6 @@ using System.Text;
 using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
-using Brimerel.MIP.Reader.MultiskanFC.Domain;
 
 namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
 {
@@ -932,7 +931,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
             ParseReportStartupStatus(response, out check1, out tick1);
             check = (StartupCheck)check1;
 
-            if (check != StartupCheck.InstrumentInitialization)
+            if (check != StartupCheck.CurrentTickCount)
             {
                 status = (CheckStatus)tick1;
                 tick = 0;

@@ -4,7 +4,6 @@ using System.Linq;
 
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Platform.Instrument;
-using Brimerel.MIP.Reader.MultiskanFC.Domain;
 using Brimerel.MIP.Reader.MultiskanFC.Instrument.Resources;
 
 namespace Brimerel.MIP.Reader.MultiskanFC.Instrument

@@ -123,7 +123,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         protected override bool HandleReplyData(IResponse response)
         {
             //Some incoming data can have other command types, then we should't parse measurementdata
-            if (response.CommandType == CommandType.Measure || response.CommandType == CommandType.Scan)
+            if (response.CommandType == CommandType.Mea || response.CommandType == CommandType.Sca)
             {
                 //** Parse new response into standard MeasurData Class **
                 double measurData;

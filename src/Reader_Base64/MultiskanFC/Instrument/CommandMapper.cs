@@ -126,7 +126,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 return true;
             }
 
-            if (response.CommandType == CommandType.CmdGetVersion)
+            if (response.CommandType == CommandType.Ver)
             {
                 string name, serial;
                 uint major, minor, build;
@@ -140,7 +140,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
             }
             else
             {
-                if (response.CommandType == CommandType.RpyLog)
+                if (response.CommandType == CommandType.Log)
                 {
                     string message, module;
                     uint errorId;
@@ -151,7 +151,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 }
             }
 
-            if (response.CommandType == CommandType.ReportData)
+            if (response.CommandType == CommandType.Rep)
             {
 
                 if ((InstrumentCmdParser.GetReportFormat(response.ResponseString)) == InstrumentCmdParser.Reports.Filters)
@@ -237,7 +237,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 }
             }
 
-            if (response.CommandType == CommandType.CmdGetClock)
+            if (response.CommandType == CommandType.Tim)
             {
                 DateTime instrumentTime;
                 InstrumentCmdParser.ParseResponseDateTime(response.ResponseString, out instrumentTime);
@@ -317,7 +317,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
             InstrumentCmdParser.ParseResponse(response, out cmdType, out isEcho, out isError, out isWarning, out isPendingCommand, out timeoutExtension, out isFinalResponse, out errorCode);
 			var aResponse = CreateResponse(response, cmdType, isEcho, isError, isWarning, isPendingCommand, timeoutExtension, isFinalResponse, (int)errorCode);
 
-            if (cmdType == CommandType.CmdGetTemperature && response.Trim().Split(SEPARATOR_PARMS).Length == 6)
+            if (cmdType == CommandType.Tem && response.Trim().Split(SEPARATOR_PARMS).Length == 6)
             {
                 // Add temperature data part
                 uint topTemperatureBeforeOffsetCorr;
@@ -580,19 +580,19 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
 				{
 				ReportType.PhotometricFilters,
                 ReportType.PositioningOffsets,
-                ReportType.TemperatureADOffsets,
-                ReportType.ADConverterInformation,
-                ReportType.CurrentStepPositionsInSteppers,
+                ReportType.TemperatureADLimits,
+                ReportType.AdConverterInfo,
+                ReportType.CurrentStepPositions,
                 ReportType.BarcodeBuffer,
                 ReportType.ReportStatistics,                
-                ReportType.PlateOutSensorState
+                ReportType.PlateOutSensor
 				};
 
             reports = reports.ToList().Where(report => (report != ReportType.None && report != ReportType.BarcodeReadId));
 
             string repCmdString;
             CommandType repCmdType;
-            InstrumentCmdParser.ParseCmdReportAllData(DateTime.MinValue, out repCmdType, out repCmdString);
+            InstrumentCmdParser.ParseCmdGetAllReports(out repCmdType, out repCmdString);
             InstrumentCommand repCmd = new InstrumentCommand(new CommandInformation { CommandType = repCmdType }, () => Instrument.SendCommand(repCmdString), 20000);
             // Instrument Async Event
             repCmd.Executed += (s, e) =>
