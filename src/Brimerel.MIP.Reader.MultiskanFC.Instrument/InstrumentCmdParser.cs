@@ -1220,6 +1220,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 case MovementType.DownTopLeftRight: return MOVEMENT_DOWN_TOP_LEFT_RIGHT;
                 case MovementType.TopDownAlternatingLeftRight: return MOVEMENT_TOP_DOWN_ALTERNATING_LEFT_RIGHT;
                 case MovementType.DownTopAlternatingLeftRight: return MOVEMENT_DOWN_TOP_ALTERNATING_LEFT_RIGHT;
+                case MovementType.Optimized: return MOVEMENT_LEFT_RIGHT_ALTERNATING_TOP_DOWN;
                 default: throw new ArgumentOutOfRangeException("Unknown or not supported movement");
             }
         }
