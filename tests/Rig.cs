@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Platform.Instrument;
 using Brimerel.MIP.Reader.MultiskanFC.Instrument;
 using MultiskanFC.Simulation;
@@ -75,6 +76,16 @@ namespace MultiskanFC.Tests
             Run(Mapper.Handshake());
             Sent.Clear();
             return this;
+        }
+
+        /// <summary>
+        /// Runs one command, mapped as the platform maps it, and gives its replies.
+        /// </summary>
+        public List<IResponse> RunCommand(CommandType type, string command)
+        {
+            var queue = new Queue<IInstrumentCommand>();
+            queue.Enqueue(Mapper.Map(new CommandInformation { CommandType = type, CommandString = command }));
+            return Run(queue);
         }
 
         /// <summary>
