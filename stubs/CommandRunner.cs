@@ -7,7 +7,8 @@ using System.Threading;
 namespace Brimerel.MIP.Platform.Instrument
 {
     /// <summary>
-    /// Sends the commands of a queue in turn and hands every reply line on.
+    /// Sends the commands of a queue in turn and hands every reply line on. A command's reply is taken as it
+    /// arrives while the command is sent, as the simulated reader gives it.
     /// </summary>
     public class CommandRunner
     {

@@ -1,7 +1,6 @@
 // Stand-in for the MIP platform (Brimerel.MIP.Platform.Common): a plain replacement of the platform's
 // common helpers that the Multiskan FC driver calls. Not part of the driver.
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 
 namespace Brimerel.MIP.Platform.Common

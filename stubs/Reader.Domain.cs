@@ -142,16 +142,11 @@ namespace Brimerel.MIP.Reader.Domain
     public abstract class MeasurementStep : ProtocolStep
     {
         /// <summary>
-        /// Gets or sets the points measured in each well, [x, y]; one point by default.
-        /// </summary>
-        public bool[,] WellPoints { get; set; } = new bool[,] { { true } };
-
-        /// <summary>
-        /// Gets the well-point grid of a reading area.
+        /// Gets the points measured in each well of a reading area, [x, y]: a photometric read takes one.
         /// </summary>
         public bool[,] GetTwoDimensionalWellPointGrid(int area)
         {
-            return WellPoints;
+            return new bool[,] { { true } };
         }
     }
 

@@ -52,7 +52,6 @@ namespace MultiskanFC.Simulation
         private TimeSpan _clockOffset = TimeSpan.Zero;
         private uint[] _plate;
         private List<Tuple<int, int>> _selectedPoints = new List<Tuple<int, int>>();
-        private int _pointsPerWell = 1;
         private List<int> _chosenFilters = new List<int>();
         private uint _kineticCount = 1;
         private ulong _kineticInterval;
@@ -389,7 +388,6 @@ namespace MultiskanFC.Simulation
             }
 
             _selectedPoints = points;
-            _pointsPerWell = _plate == null ? 1 : Math.Max(1, masks.Length / (int)_plate[5]);
             return 0;
         }
 
@@ -418,7 +416,7 @@ namespace MultiskanFC.Simulation
                     foreach (Tuple<int, int> point in _selectedPoints)
                     {
                         double absorbance;
-                        _absorbances.TryGetValue(Tuple.Create(point.Item1 / _pointsPerWell, point.Item2 / _pointsPerWell, _filters[position].Wavelength), out absorbance);
+                        _absorbances.TryGetValue(Tuple.Create(point.Item1, point.Item2, _filters[position].Wavelength), out absorbance);
                         data.Add(string.Format(CultureInfo.InvariantCulture, "{0:0.0000} {1} {2} {3} {4} {5}", absorbance, round * _kineticInterval * 10, point.Item2, point.Item1, position, round));
                     }
                 }
@@ -427,7 +425,7 @@ namespace MultiskanFC.Simulation
             uint wells = _plate[4] * _plate[5];
             _plate96Count += wells == 96 ? 1UL : 0UL;
             _plate384Count += wells == 384 ? 1UL : 0UL;
-            _wellCount += (ulong)(_selectedPoints.Count / (_pointsPerWell * _pointsPerWell));
+            _wellCount += (ulong)_selectedPoints.Count;
             _workTime += (ulong)(data.Count * MILLISECONDS_PER_READING);
             return 0;
         }
