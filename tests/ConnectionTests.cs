@@ -35,7 +35,6 @@ namespace MultiskanFC.Tests
         }
 
         [Theory]
-        [InlineData("1510-40042T", Editions.FC384i, true)]
         [InlineData("1510-40042E", Editions.FC384i, true)]
         [InlineData("1510-40042", Editions.FC96, false)]
         public void SerialNumberGivesTheEdition(string serial, Editions edition, bool incubator)

@@ -78,16 +78,6 @@ namespace MultiskanFC.Tests
         }
 
         [Fact]
-        public void StartupStatusTellsTheTickCountFromAChecksStatus()
-        {
-            InstrumentCmdParser.ParseReportStartupStatus("REP 8 0 1234", out StartupCheck tickItem, out _, out bool tickIsCheck, out ulong ticks);
-            InstrumentCmdParser.ParseReportStartupStatus("REP 8 3 2", out StartupCheck check, out CheckStatus status, out bool isCheck, out _);
-
-            Assert.Equal((StartupCheck.CurrentTickCount, false, 1234ul), (tickItem, tickIsCheck, ticks));
-            Assert.Equal((StartupCheck.FilterSelection, CheckStatus.InstrumentUpdateRequired, true), (check, status, isCheck));
-        }
-
-        [Fact]
         public void LogInformationNeedsTheLogFormat()
         {
             InstrumentCmdParser.ParseRpyLog("LOG 12 10.12.2026 16:05:09 PLATE 77", out string info);

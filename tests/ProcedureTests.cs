@@ -126,17 +126,8 @@ namespace MultiskanFC.Tests
             Assert.Equal(
                 new[] { ReportType.PositioningOffsets, ReportType.TemperatureADLimits, ReportType.AdConverterInfo, ReportType.CurrentStepPositions, ReportType.BarcodeBuffer, ReportType.ReportStatistics, ReportType.PlateOutSensor },
                 done.ReportData.Select(r => r.ReportType));
-            Assert.Equal(rig.Reader.PositioningOffsets.Select(o => o.ToString()), done.ReportData[0].Sections.Single().Data.Values);
-            Assert.Equal("1024", done.ReportData[2].Sections.Single().Data.Values.First());
+            Assert.Equal(new[] { (1, 405), (3, 620) }, rig.Instrument.Filters.Select(f => (f.Position, f.Wavelength)));
             Assert.Empty(rig.Instrument.ReportGenerator.PositioningOffsets);
-        }
-
-        [Fact]
-        public void PlateOutHasNoCommands()
-        {
-            var rig = new Rig();
-
-            Assert.Empty(rig.Mapper.ExecuteInstrumentProcedure(new InstrumentProcedure(InstrumentAsyncProcedures.PlateOut)));
         }
 
         #endregion

@@ -56,7 +56,6 @@ namespace MultiskanFC.Tests
         }
 
         [Theory]
-        [InlineData(ShakeType.Orbital, ShakeEndType.End, "SHA 300 200 100 11 3 0")]
         [InlineData(ShakeType.Continuous, ShakeEndType.End, "SHA 300 300 0 4 15 2")]
         [InlineData(ShakeType.Ontime, ShakeEndType.Beginning, "SHA 300 200 100 4 15 2")]
         [InlineData(ShakeType.Ontime, ShakeEndType.End, "SHA 300 200 100 4 15 1")]

@@ -592,6 +592,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
 
             string repCmdString;
             CommandType repCmdType;
+            FCInstrument.ClearFilters();
             InstrumentCmdParser.ParseCmdGetAllReports(out repCmdType, out repCmdString);
             InstrumentCommand repCmd = new InstrumentCommand(new CommandInformation { CommandType = repCmdType }, () => Instrument.SendCommand(repCmdString), 20000);
             // Instrument Async Event
