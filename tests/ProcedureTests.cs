@@ -115,6 +115,17 @@ namespace MultiskanFC.Tests
         }
 
         [Fact]
+        public void PreExecutionChecksWithoutFiltersAreDoneAtOnce()
+        {
+            var rig = new Rig().Connected();
+            var procedure = new PreExecutionCheckProcedure { Request = new PreExecutionCheckRequest { AskPhotometricFilters = false } };
+
+            Assert.Empty(rig.Mapper.ExecuteInstrumentProcedure(procedure));
+
+            Assert.Equal(new[] { "start PreExecutionChecksProcess", "done PreExecutionChecksProcess" }, rig.Procedures);
+        }
+
+        [Fact]
         public void PlatePickedUpHandsTheReportsToThePlatform()
         {
             var rig = new Rig().Connected();

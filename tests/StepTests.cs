@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Platform.Instrument;
@@ -197,8 +198,18 @@ namespace MultiskanFC.Tests
             IExecutableStep step = rig.Creator.CreateExecutableLoopStep(measurement, TIMER, loop);
             var iterations = new List<StepIterationChangedEventArgs>();
             step.StepIterationChanged += (s, e) => iterations.Add(e);
+            var replies = new List<IResponse>();
 
-            List<MeasurementData> data = Measured(rig.RunStep(step));
+            // A temperature line that the reader sends while it loops reaches the step too.
+            rig.Runner.Run(rig.Mapper.Map(step), step, r =>
+            {
+                replies.Add(r);
+                if (r.CommandType == CommandType.Mpa && r.IsCompleted)
+                {
+                    step.HandleReply(rig.Mapper.ParseResponse("TEM 370 370 370 370 250"), CancellationToken.None);
+                }
+            });
+            List<MeasurementData> data = Measured(replies);
 
             Assert.Contains("MPA 3 3 1000 8", rig.Sent);
             Assert.Equal(new[] { 0, 0, 1, 1, 2, 2 }, data.Select(d => d.Iteration));

@@ -658,7 +658,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         /// </summary>
         public static void ParseCmdSetTemperature(uint temperature, bool wait, TimeSpan monitoringInterval, out CommandType commandType, out string commandString)
         {
-            ParseCmdSetTemperature(temperature, wait, Convert.ToUInt16(monitoringInterval.TotalMilliseconds / 10.0), out commandType, out commandString);
+            ParseCmdSetTemperature(temperature, wait, Convert.ToUInt32(monitoringInterval.TotalMilliseconds / 10.0), out commandType, out commandString);
         }
 
         /// <summary>

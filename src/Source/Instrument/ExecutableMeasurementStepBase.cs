@@ -82,7 +82,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 bool ret = this.HandleReplyData(response);
                 if (result) result = ret;
 
-                if (this.IsInstrumentLoops)
+                if (this.IsInstrumentLoops && response.MeasurementData != null)
                 {
                     this.HandleLoopNotifications(response.MeasurementData.Iteration);
                 }

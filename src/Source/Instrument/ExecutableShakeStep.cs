@@ -30,7 +30,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         {
             get
             {
-                return (ulong)(this.DomainStep as ShakeStep).ShakeDuration.Value.TotalSeconds * 100;
+                return (ulong)((this.DomainStep as ShakeStep).ShakeDuration.Value.TotalMilliseconds / 10.0);
             }
         }
 
@@ -42,11 +42,11 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
             get
             {
                 var step = this.DomainStep as ShakeStep;
-                ulong result = (ulong)step.OnTime.Value.TotalSeconds * 100;
+                ulong result = (ulong)(step.OnTime.Value.TotalMilliseconds / 10.0);
 
                 if (step.ShakeType == ShakeType.Continuous)
                 {
-                    result = (ulong)step.ShakeDuration.Value.TotalSeconds * 100;
+                    result = (ulong)(step.ShakeDuration.Value.TotalMilliseconds / 10.0);
                 }
                 return result;
             }
@@ -60,7 +60,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
             get
             {
                 var step = this.DomainStep as ShakeStep;
-                ulong result = (ulong)step.OffTime.Value.TotalSeconds * 100;
+                ulong result = (ulong)(step.OffTime.Value.TotalMilliseconds / 10.0);
 
                 if (step.ShakeType == ShakeType.Continuous)
                 {

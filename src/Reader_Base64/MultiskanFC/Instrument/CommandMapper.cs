@@ -571,6 +571,10 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 lastCMD.Executed += (s, e) =>
                 Instrument.InstrumentAsyncProcedureDone(procedure.Procedure);
             }
+            else
+            {
+                Instrument.InstrumentAsyncProcedureDone(procedure.Procedure);
+            }
             return commands;
         }
 
