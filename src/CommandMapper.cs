@@ -62,10 +62,10 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
             // Startup Status
             FCInstrument.ClearStartupChecks();
             FCInstrument.ReportGenerator.ClearStartupChecks();
-            CommandType getStatusReportCmdType; string startupStatusCmdString;
-            InstrumentCmdParser.ParseCmdGetStartupStatus(out getStatusReportCmdType, out startupStatusCmdString);
-            InstrumentCommand getStatusReportCmd = new InstrumentCommand(new CommandInformation { CommandType = getStatusReportCmdType }, () => Instrument.SendCommand(startupStatusCmdString), 20000);
-            commands.Enqueue(getStatusReportCmd);
+            CommandType getStartupStatusCmdType; string startupStatusCmdString;
+            InstrumentCmdParser.ParseCmdGetStartupStatus(out getStartupStatusCmdType, out startupStatusCmdString);
+            InstrumentCommand getStartupStatusCmd = new InstrumentCommand(new CommandInformation { CommandType = getStartupStatusCmdType }, () => Instrument.SendCommand(startupStatusCmdString), 20000);
+            commands.Enqueue(getStartupStatusCmd);
 
 			// Photo metric filters
             FCInstrument.ClearFilters();
@@ -142,12 +142,12 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
             {
                 if (response.CommandType == CommandType.Log)
                 {
-                    string message, module;
+                    string module, line;
                     uint errorId;
-                    DateTime ds;
+                    DateTime date;
                     bool isError, isWarning;
-                    InstrumentCmdParser.ParseRpyLog(response.ResponseString, out errorId, out isError, out isWarning, out ds, out message, out module);
-                    FCInstrument.ReportGenerator.AddErrorLog(errorId, ds, FCInstrument.GetErrorMessage((int)errorId, isError, isWarning, false));
+                    InstrumentCmdParser.ParseRpyLog(response.ResponseString, out errorId, out isError, out isWarning, out date, out module, out line);
+                    FCInstrument.ReportGenerator.AddErrorLog(errorId, date, FCInstrument.GetErrorMessage((int)errorId, isError, isWarning, false));
                 }
             }
 
@@ -157,12 +157,12 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 if ((InstrumentCmdParser.GetReportFormat(response.ResponseString)) == InstrumentCmdParser.Reports.Filters)
                 {
                     uint filterPosition, wavelength;
-                    float bandwidth;
-                    DateTime ds;
+                    float voltage;
+                    DateTime installationDate;
                     string description;
-                    InstrumentCmdParser.ParseReportFilter(response.ResponseString, out filterPosition, out wavelength, out bandwidth, out ds, out description);
-                    FCInstrument.AddFilter((int)filterPosition, description, (int)wavelength, ds);
-                    FCInstrument.ReportGenerator.AddFilter(filterPosition, wavelength, bandwidth, ds, description);
+                    InstrumentCmdParser.ParseReportFilter(response.ResponseString, out filterPosition, out wavelength, out voltage, out installationDate, out description);
+                    FCInstrument.AddFilter((int)filterPosition, description, (int)wavelength, installationDate);
+                    FCInstrument.ReportGenerator.AddFilter(filterPosition, wavelength, voltage, installationDate, description);
                 }
                 if ((InstrumentCmdParser.GetReportFormat(response.ResponseString)) == InstrumentCmdParser.Reports.PositioningOffsets)
                 {
@@ -175,9 +175,9 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 }
                 if ((InstrumentCmdParser.GetReportFormat(response.ResponseString)) == InstrumentCmdParser.Reports.ADConverterInformation)
                 {
-                    long value;float ratio;
-                    InstrumentCmdParser.ParseReportADConverterInfo(response.ResponseString, out value, out ratio);
-                    FCInstrument.ReportGenerator.AddADConverterInfo(value, ratio);
+                    long darkOffset;float backgroundNoise;
+                    InstrumentCmdParser.ParseReportADConverterInfo(response.ResponseString, out darkOffset, out backgroundNoise);
+                    FCInstrument.ReportGenerator.AddADConverterInfo(darkOffset, backgroundNoise);
                 }
                 if ((InstrumentCmdParser.GetReportFormat(response.ResponseString)) == InstrumentCmdParser.Reports.CurrentStepPositionsInSteppers)
                 {
@@ -312,90 +312,90 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
 		public override IResponse ParseResponse(string response)
 		{
 			CommandType cmdType;
-			bool isEcho, isError, isWarning, isPendingCommand, timeoutExtension, isFinalResponse;
-			uint errorCode;
-            InstrumentCmdParser.ParseResponse(response, out cmdType, out isEcho, out isError, out isWarning, out isPendingCommand, out timeoutExtension, out isFinalResponse, out errorCode);
-			var aResponse = CreateResponse(response, cmdType, isEcho, isError, isWarning, isPendingCommand, timeoutExtension, isFinalResponse, (int)errorCode);
+			bool isInformationOnly, hasData, isExecuting, isExecuted, isError, isWarning;
+			uint statusCode;
+            InstrumentCmdParser.ParseResponse(response, out cmdType, out isInformationOnly, out hasData, out isExecuting, out isExecuted, out isError, out isWarning, out statusCode);
+			var aResponse = CreateResponse(response, cmdType, isInformationOnly, hasData, isExecuting, isExecuted, isError, isWarning, (int)statusCode);
 
             if (cmdType == CommandType.Tem && response.Trim().Split(SEPARATOR_PARMS).Length == 6)
             {
                 // Add temperature data part
-                uint topTemperatureBeforeOffsetCorr;
-                bool tempBelowRangeTopBefore, tempOverRangeTopBefore;
-                uint bottomTemperatureBeforeOffsetCorr;
-                bool tempBelowRangeBottomBefore, tempOverRangeBottomBefore;
-                uint bottomTemperatureAfterOffsetCorr;
-                bool tempBelowRangeBottomAfter, tempOverRangeBottomAfter;
-                uint topTemperature;
-                bool topTemperatureBelowRange, topTemperatureOverRange;
+                uint topRearTemperature;
+                bool topRearBelowRange, topRearOverRange;
+                uint bottomRearTemperature;
+                bool bottomRearBelowRange, bottomRearOverRange;
+                uint topFrontTemperature;
+                bool topFrontBelowRange, topFrontOverRange;
+                uint bottomFrontTemperature;
+                bool bottomFrontBelowRange, bottomFrontOverRange;
                 uint instrumentInternalTemperature;
                 bool instrTempBelowRange, instrTempOverRange;
 
                 InstrumentCmdParser.ParseResponseTemperature(response,
-                                                            out bottomTemperatureBeforeOffsetCorr,
-                                                            out tempBelowRangeBottomBefore,
-                                                            out tempOverRangeBottomBefore,
-                                                            out topTemperatureBeforeOffsetCorr,
-                                                            out tempBelowRangeTopBefore,
-                                                            out tempOverRangeTopBefore,
-                                                            out topTemperature,
-                                                            out topTemperatureBelowRange,
-                                                            out topTemperatureOverRange,
-                                                            out bottomTemperatureAfterOffsetCorr,
-                                                            out tempBelowRangeBottomAfter,
-                                                            out tempOverRangeBottomAfter,                                                        
+                                                            out bottomRearTemperature,
+                                                            out bottomRearBelowRange,
+                                                            out bottomRearOverRange,
+                                                            out topRearTemperature,
+                                                            out topRearBelowRange,
+                                                            out topRearOverRange,
+                                                            out bottomFrontTemperature,
+                                                            out bottomFrontBelowRange,
+                                                            out bottomFrontOverRange,
+                                                            out topFrontTemperature,
+                                                            out topFrontBelowRange,
+                                                            out topFrontOverRange,                                                        
                                                             out instrumentInternalTemperature,
                                                             out instrTempBelowRange,
                                                             out instrTempOverRange);
 
                 FCInstrument.ReportGenerator.ClearTemperatureDataElements();
                 //Add them to the report generator
-                TemperatureRawData rawData = new TemperatureRawData
+                TemperatureRawData bottomFrontData = new TemperatureRawData
                 {
-                    Temperature = topTemperature, TemperatureBelowRange = topTemperatureBelowRange, TemperatureOverRange = topTemperatureOverRange
+                    Temperature = bottomFrontTemperature, TemperatureBelowRange = bottomFrontBelowRange, TemperatureOverRange = bottomFrontOverRange
                 };
-                FCInstrument.ReportGenerator.AddTemperatureDataElements(InstrumentCmdParser.TemperatureElements.BottomFront, rawData);
+                FCInstrument.ReportGenerator.AddTemperatureDataElements(InstrumentCmdParser.TemperatureElements.BottomFront, bottomFrontData);
 
-                TemperatureRawData rawData1 = new TemperatureRawData
+                TemperatureRawData bottomRearData = new TemperatureRawData
                 {
-                    Temperature = bottomTemperatureBeforeOffsetCorr,
-                    TemperatureBelowRange = tempBelowRangeBottomBefore,
-                    TemperatureOverRange = tempOverRangeBottomBefore
+                    Temperature = bottomRearTemperature,
+                    TemperatureBelowRange = bottomRearBelowRange,
+                    TemperatureOverRange = bottomRearOverRange
                 };
-                FCInstrument.ReportGenerator.AddTemperatureDataElements(InstrumentCmdParser.TemperatureElements.BottomRear,rawData1);
+                FCInstrument.ReportGenerator.AddTemperatureDataElements(InstrumentCmdParser.TemperatureElements.BottomRear,bottomRearData);
 
-                TemperatureRawData rawData2 = new TemperatureRawData
+                TemperatureRawData topRearData = new TemperatureRawData
                 {
-                    Temperature = topTemperatureBeforeOffsetCorr,
-                    TemperatureBelowRange = tempBelowRangeTopBefore,
-                    TemperatureOverRange = tempOverRangeTopBefore
+                    Temperature = topRearTemperature,
+                    TemperatureBelowRange = topRearBelowRange,
+                    TemperatureOverRange = topRearOverRange
                 };
-                FCInstrument.ReportGenerator.AddTemperatureDataElements(InstrumentCmdParser.TemperatureElements.TopRear, rawData2);
+                FCInstrument.ReportGenerator.AddTemperatureDataElements(InstrumentCmdParser.TemperatureElements.TopRear, topRearData);
 
-                TemperatureRawData rawData3 = new TemperatureRawData
+                TemperatureRawData topFrontData = new TemperatureRawData
                 {
-                    Temperature = bottomTemperatureAfterOffsetCorr,
-                    TemperatureBelowRange = tempBelowRangeBottomAfter,
-                    TemperatureOverRange = tempOverRangeBottomAfter
+                    Temperature = topFrontTemperature,
+                    TemperatureBelowRange = topFrontBelowRange,
+                    TemperatureOverRange = topFrontOverRange
                 };
-                FCInstrument.ReportGenerator.AddTemperatureDataElements(InstrumentCmdParser.TemperatureElements.TopFront, rawData3);
+                FCInstrument.ReportGenerator.AddTemperatureDataElements(InstrumentCmdParser.TemperatureElements.TopFront, topFrontData);
 
-                TemperatureRawData rawData4 = new TemperatureRawData
+                TemperatureRawData instrumentInternalData = new TemperatureRawData
                 {
                     Temperature = instrumentInternalTemperature,
                     TemperatureBelowRange = instrTempBelowRange,
                     TemperatureOverRange = instrTempOverRange
                 };
-                FCInstrument.ReportGenerator.AddTemperatureDataElements(InstrumentCmdParser.TemperatureElements.InstrumentInternal, rawData4);
+                FCInstrument.ReportGenerator.AddTemperatureDataElements(InstrumentCmdParser.TemperatureElements.InstrumentInternal, instrumentInternalData);
 
                 float temperature = InstrumentCmdParser.ParseTemperature(response);
                 aResponse.IncubatorTemperature = Math.Round(temperature, 1);
 
                 if (Instrument.IsTemperatureLoggingRequired && aResponse.RunLogData != null)
                 {
-                    if (tempBelowRangeTopBefore || tempOverRangeTopBefore || tempBelowRangeBottomBefore ||
-                        tempOverRangeBottomBefore || topTemperatureBelowRange || topTemperatureOverRange ||
-                        tempBelowRangeBottomAfter || tempOverRangeBottomAfter)
+                    if (topRearBelowRange || topRearOverRange || bottomRearBelowRange ||
+                        bottomRearOverRange || bottomFrontBelowRange || bottomFrontOverRange ||
+                        topFrontBelowRange || topFrontOverRange)
                     {
                         aResponse.RunLogData.Severity = Severity.Information;
                     }

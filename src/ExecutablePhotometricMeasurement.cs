@@ -92,10 +92,10 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         {
             get
             {
-                var isp = this.DomainStep as PhotometricFilterMeasurementStep;
+                var step = this.DomainStep as PhotometricFilterMeasurementStep;
                 var result = new List<uint>();
 
-                foreach (PhotometricFilter filter in isp.GetFilters())
+                foreach (PhotometricFilter filter in step.GetFilters())
                 {
                     result.Add((uint)filter.FilterPosition);
                 }
@@ -126,20 +126,20 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
             if (response.CommandType == CommandType.Mea || response.CommandType == CommandType.Sca)
             {
                 //** Parse new response into standard MeasurData Class **
-                double measurData;
-                uint measurePoint_X;
+                double absorbance;
+                uint row;
                 uint sampleTime;
-                uint measurePoint_Y;
+                uint column;
                 uint iteration;
-                uint emissionWavelength;
+                uint filterPosition;
 
                 InstrumentCmdParser.ParseResponseMeasure(response.ResponseString,
-                    out measurData, out sampleTime, out measurePoint_X, out measurePoint_Y, out emissionWavelength, out iteration);
+                    out absorbance, out sampleTime, out row, out column, out filterPosition, out iteration);
 
                 var measurementData = new MeasurementData();
-                measurementData.Saturation = measurData >= 4.0;
-                measurementData.ExcitationWavelength = _filters[(int)emissionWavelength];
-                measurementData.MeasurementValue = measurData; // value in Avg
+                measurementData.Saturation = absorbance >= 4.0;
+                measurementData.ExcitationWavelength = _filters[(int)filterPosition];
+                measurementData.MeasurementValue = absorbance; // value in Avg
                 measurementData.RelativeMeasurementTime = (int)sampleTime;
                 measurementData.PlateId = this.CurrentPlateId;
                 measurementData.StepID = this.DomainStep.Id;
@@ -148,7 +148,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 uint wellY;
                 uint wellPointX;
                 uint wellPointY;
-                this.GetWellAndWellPoint(measurePoint_Y, measurePoint_X, out wellX, out wellY, out wellPointX, out wellPointY);
+                this.GetWellAndWellPoint(column, row, out wellX, out wellY, out wellPointX, out wellPointY);
                 measurementData.WellX = (int)wellX;
                 measurementData.WellY = (int)wellY;
                 measurementData.WellPointX = (int)wellPointX;

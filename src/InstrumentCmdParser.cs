@@ -551,16 +551,16 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         /// <param name="numberOfRowsInPlate">Total number of rows in plate</param>
         /// <param name="commandType">Type of the command.</param>
         /// <param name="commandString">String of the command.</param>
-        /// <returns>True if the well list can be sent in one command.</returns>
+        /// <returns>True if the well list does not fit into one command.</returns>
         public static bool ParseCmdSelectMeasurePoints(bool[,] wellGrid, uint cmdMaxLength, IEnumerable<Point2D> wellLocations, uint numberOfColumnsInPlate, uint numberOfRowsInPlate, out CommandType commandType, out string commandString)
         {
             commandType = CommandType.Sel;
-            bool isComplete;
+            bool isTooLong;
 
-            string seq = BoolArrayToHexMaskConverter.PointSequenceToHexMasks(wellGrid, cmdMaxLength - 4, wellLocations, numberOfColumnsInPlate, numberOfRowsInPlate, out isComplete, true, true);
+            string seq = BoolArrayToHexMaskConverter.PointSequenceToHexMasks(wellGrid, cmdMaxLength - 4, wellLocations, numberOfColumnsInPlate, numberOfRowsInPlate, out isTooLong, true, true);
 
             commandString = String.Format("{0} {1}", CommandTypeToString(commandType), seq);
-            return isComplete;
+            return isTooLong;
         }
 
         #endregion
@@ -887,10 +887,10 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
             commandType = CommandType.Rep;
             commandString = String.Format("{0} {1}", CommandTypeToString(commandType), (uint)Reports.ADConverterInformation);
         }
-        public static void ParseReportADConverterInfo(string response, out Int64 darkOffsest, out float backgroundNoise)
+        public static void ParseReportADConverterInfo(string response, out Int64 darkOffset, out float backgroundNoise)
         {
             string[] responses = response.Trim().Split(SEPARATOR_PARMS);
-            darkOffsest = Convert.ToInt64(responses[2]);
+            darkOffset = Convert.ToInt64(responses[2]);
             backgroundNoise = StringToFloat(responses[3]);
         }
 
@@ -925,22 +925,22 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
 
         public static void ParseReportStartupStatus(string response, out StartupCheck check, out CheckStatus status, out bool isCheck, out ulong tick)
         {
-            uint check1;
-            ulong tick1;
+            uint item;
+            ulong value;
 
-            ParseReportStartupStatus(response, out check1, out tick1);
-            check = (StartupCheck)check1;
+            ParseReportStartupStatus(response, out item, out value);
+            check = (StartupCheck)item;
 
             if (check != StartupCheck.CurrentTickCount)
             {
-                status = (CheckStatus)tick1;
+                status = (CheckStatus)value;
                 tick = 0;
                 isCheck = true;
             }
             else
             {
                 status = CheckStatus.Running;
-                tick = tick1;
+                tick = value;
                 isCheck = false;
             }
         }
