@@ -208,8 +208,8 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                     InstrumentCmdParser.ParseReportTemperatureADOffsets(response.ResponseString, out offset22Above, out offset22Below, out minTemp, out maxTemp);
                     FCInstrument.ReportGenerator.AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits.Offset22Above, offset22Above);
                     FCInstrument.ReportGenerator.AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits.Offset22Below, offset22Below);
-                    FCInstrument.ReportGenerator.AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits.MinTemperature, Convert.ToDouble(minTemp));
-                    FCInstrument.ReportGenerator.AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits.MaxTemperature, Convert.ToDouble(maxTemp));
+                    FCInstrument.ReportGenerator.AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits.MinTemperature, minTemp);
+                    FCInstrument.ReportGenerator.AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits.MaxTemperature, maxTemp);
                 }
                 if ((InstrumentCmdParser.GetReportFormat(response.ResponseString)) == InstrumentCmdParser.Reports.ReportStatistics)
                 {
@@ -284,8 +284,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
 			{
 				foreach (var cmdInfo in cmdInfos)
 				{
-					var tmp = cmdInfo;
-					cmds.Enqueue(new InstrumentCommand(tmp, () => Instrument.SendCommand(tmp.CommandString), 20000));
+					cmds.Enqueue(new InstrumentCommand(cmdInfo, () => Instrument.SendCommand(cmdInfo.CommandString), 20000));
 				}
 			}			
 			return cmds;
@@ -421,7 +420,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 {
                     string temperatureCmdString;
                     CommandType temperatureCmdType;
-                    InstrumentCmdParser.ParseCmdSetTemperature((uint) Convert.ToUInt16(FCInstrument.IncubatorSetTemperature), false, FCInstrument.SetTemperatureInterval,
+                    InstrumentCmdParser.ParseCmdSetTemperature(Convert.ToUInt16(FCInstrument.IncubatorSetTemperature), false, FCInstrument.SetTemperatureInterval,
                                                                out temperatureCmdType, out temperatureCmdString);
                     InstrumentCommand temperatureCmd = new InstrumentCommand(new CommandInformation {CommandType = temperatureCmdType}, () => Instrument.SendCommand(temperatureCmdString), 20000);
                     commands.Enqueue(temperatureCmd);   
@@ -483,7 +482,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                     //Convert it to short
                     FCInstrument.IncubatorSetTemperature = Convert.ToInt16(((ExtraDataUpdateProcedure) procedure).IncubatorSetTemperature);
                     FCInstrument.GetInstrument().IncubatorSetTemperature = FCInstrument.IncubatorSetTemperature;
-                    InstrumentCmdParser.ParseCmdSetTemperature((uint)Convert.ToUInt16(FCInstrument.IncubatorSetTemperature), false, FCInstrument.SetTemperatureInterval,
+                    InstrumentCmdParser.ParseCmdSetTemperature(Convert.ToUInt16(FCInstrument.IncubatorSetTemperature), false, FCInstrument.SetTemperatureInterval,
                                                    out cmdType, out cmdString);
 			        break;
 	          
@@ -495,10 +494,10 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
             instCmd.Executing += (s, e) => Instrument.InstrumentAsyncProcedureeProgress(procedure.Procedure);
             instCmd.Executed += (s, e) =>
                 {
-                    InstrumentCmdEventArgs args1 = e as InstrumentCmdEventArgs;
-                    Instrument.InstrumentAsyncProcedureDone(procedure.Procedure, args1.IsError,
-                                                            args1.CompletionStatusCode,
-                                                            FCInstrument.GetErrorMessage((int)args1.CompletionStatusCode, args1.IsError, args1.IsWarning, true));
+                    InstrumentCmdEventArgs args = e as InstrumentCmdEventArgs;
+                    Instrument.InstrumentAsyncProcedureDone(procedure.Procedure, args.IsError,
+                                                            args.CompletionStatusCode,
+                                                            FCInstrument.GetErrorMessage((int)args.CompletionStatusCode, args.IsError, args.IsWarning, true));
                 };
             cmds.Enqueue(instCmd);
 
@@ -558,8 +557,8 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 filterCmd.Executing += (s, e) => Instrument.InstrumentAsyncProcedureeProgress(procedure.Procedure);
                 filterCmd.Executed += (s, e) =>
                 {
-                    InstrumentCmdEventArgs args1 = e as InstrumentCmdEventArgs;
-                    Instrument.AddInstrumentStatusCode(args1.CompletionStatusCode);
+                    InstrumentCmdEventArgs args = e as InstrumentCmdEventArgs;
+                    Instrument.AddInstrumentStatusCode(args.CompletionStatusCode);
                     
                 };
                 commands.Enqueue(filterCmd);
@@ -592,7 +591,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 ReportType.PlateOutSensor
 				};
 
-            reports = reports.ToList().Where(report => (report != ReportType.None && report != ReportType.BarcodeReadId));
+            reports = reports.Where(report => (report != ReportType.None && report != ReportType.BarcodeReadId));
 
             string repCmdString;
             CommandType repCmdType;

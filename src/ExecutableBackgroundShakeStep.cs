@@ -83,12 +83,12 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         /// <summary>
         /// Gets shake speed from this step
         /// </summary>
-        protected global::Brimerel.MIP.Reader.Domain.ShakeSpeed Speed
+        protected ShakeSpeed Speed
         {
             get
             {
                 var step = DomainStep as KineticLoopStep;
-                var result = global::Brimerel.MIP.Reader.Domain.ShakeSpeed.First;
+                var result = ShakeSpeed.First;
                 if (step.ShakeSpeed.HasValue)
                 {
                     result = step.ShakeSpeed.Value;

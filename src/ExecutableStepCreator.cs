@@ -23,8 +23,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
 
         public override void SetLayout(LayoutData plateData)
         {
-            PlateLayoutData fcLayoutPlateData = plateData as PlateLayoutData;
-            _layoutData = fcLayoutPlateData;
+            _layoutData = plateData as PlateLayoutData;
         }
 
         public override IExecutableStep CreateBackgroundShakeStep(IProtocolStep domainStep, bool onOff, uint defaultTimer)

@@ -79,9 +79,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         /// <inheritdoc />
         public override Platform.Domain.Instrument GetInstrument()
         {
-            Platform.Domain.Instrument instrument = null;
-
-            Platform.Domain.Instrument result = new Platform.Domain.Instrument
+            Platform.Domain.Instrument instrument = new Platform.Domain.Instrument
             {
                 Id = Guid.NewGuid(),
                 InstrumentType = Type,
@@ -90,7 +88,6 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 MinorVersion = Convert.ToInt16(MinorVersion),
                 Build = Convert.ToInt16(Build)
             };
-            instrument = result;
 
             InstrumentModule firmware = new Platform.Domain.InstrumentModule { Id = Guid.NewGuid(), InstrumentModuleType = Platform.Domain.InstrumentModuleType.Firmware };
             HasPlateChamber = true;

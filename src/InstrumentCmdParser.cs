@@ -366,8 +366,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
                 isWarning = true;
             }
 
-            DateTime dt = FromInstrumentDateTime(String.Format("{0} {1}", responses[2], responses[3]));
-            date = dt;
+            date = FromInstrumentDateTime(String.Format("{0} {1}", responses[2], responses[3]));
 
             if (parmCount >= 5)
                 module = responses[4];
@@ -614,9 +613,7 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
             string[] responses = response.Trim().Split(SEPARATOR_PARMS);
 
             string dateTimeString = (String.Format("{0} {1}", responses[1], responses[2]));
-            DateTime dt = FromInstrumentDateTime(dateTimeString);
-
-            instrumentDateTime = dt;
+            instrumentDateTime = FromInstrumentDateTime(dateTimeString);
         }
         #endregion
         #region Temperature
@@ -874,12 +871,11 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         {
             string[] responses = response.Trim().Split(SEPARATOR_PARMS);
 
-            List<int> values1 = new List<int>();
+            values = new List<int>();
             foreach ( string resp in responses.Skip(2) )
             {
-                values1.Add(Convert.ToInt32(resp));
+                values.Add(Convert.ToInt32(resp));
             }
-            values = values1;
         }
 
         public static void ParseCmdADConverterInfo(out CommandType commandType, out string commandString)
@@ -902,12 +898,11 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         public static void ParseReportCurrentStepPositions(string response, out List<string> values)
         {
             string[] responses = response.Trim().Split(SEPARATOR_PARMS);
-            List<string> values1 = new List<string>();
+            values = new List<string>();
             foreach ( string resp in responses.Skip(2) )
             {
-                values1.Add(resp);
+                values.Add(resp);
             }
-            values = values1;
         }
 
         public static void ParseCmdGetStartupStatus(out CommandType commandType, out string commandString)
@@ -973,12 +968,11 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         public static void ParseReportReportStatistics(string response, out List<ulong> values)
         {
             string[] responses = response.Trim().Split(SEPARATOR_PARMS);
-            List<ulong> values1 = new List<ulong>();
+            values = new List<ulong>();
             foreach ( string resp in responses.Skip(2) )
             {
-                values1.Add(Convert.ToUInt64(resp));
+                values.Add(Convert.ToUInt64(resp));
             }
-            values = values1;
         }
 
         public static void ParseCmdDefaultPlateSettleDelays(out CommandType commandType, out string commandString)
@@ -989,12 +983,11 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         public static void ParseReportDefaultPlateSettleDelays(string response, out List<uint> values)
         {
             string[] responses = response.Trim().Split(SEPARATOR_PARMS);
-            List<uint> values1 = new List<uint>();
+            values = new List<uint>();
             foreach ( string resp in responses.Skip(2) )
             {
-                values1.Add(Convert.ToUInt16(resp));
+                values.Add(Convert.ToUInt16(resp));
             }
-            values = values1;
         }
 
         public static void ParseCmdPlateOutSensorState(out CommandType commandType, out string commandString)

@@ -441,14 +441,14 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
 
                     foreach (KeyValuePair<Tuple<uint, uint>, Tuple<DateTime, string>> kv in reverseOrderErrorLogs)
                     {
-                        var data2 = new ErrorLogData 
+                        var errorLogData = new ErrorLogData 
                                         {
                                             Id = kv.Key.Item2, 
                                             ErrorDate = kv.Value.Item1, 
                                             Description = kv.Value.Item2 
                                         };
 
-                        section.ErrorLogDatas.Add(kv.Key.Item1, data2);
+                        section.ErrorLogDatas.Add(kv.Key.Item1, errorLogData);
                     }
 
                     section.Header = Resources.MultiskanFC_Instrument.REP_InstrumentErrorLogHeader;
