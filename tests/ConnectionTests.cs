@@ -10,7 +10,7 @@ using FCInstrument = Brimerel.MIP.Reader.MultiskanFC.Instrument.Instrument;
 namespace MultiskanFC.Tests
 {
     /// <summary>
-    /// J1 handshake, J2 instrument model, J3 post-handshake setup, J10 disconnect.
+    /// Handshake, instrument model, post-handshake setup and disconnect.
     /// </summary>
     public class ConnectionTests
     {

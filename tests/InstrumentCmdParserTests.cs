@@ -7,7 +7,7 @@ using Xunit;
 namespace MultiskanFC.Tests
 {
     /// <summary>
-    /// J11: the protocol codec.
+    /// The protocol codec.
     /// </summary>
     public class InstrumentCmdParserTests
     {

@@ -9,11 +9,11 @@ using Xunit;
 namespace MultiskanFC.Tests
 {
     /// <summary>
-    /// J6 temperature and J7 instrument procedures.
+    /// Temperature and instrument procedures.
     /// </summary>
     public class ProcedureTests
     {
-        #region J6 temperature
+        #region Temperature
 
         [Fact]
         public void TemperatureReplyGivesTheIncubatorTemperatureElementsAndRunLog()
@@ -53,7 +53,7 @@ namespace MultiskanFC.Tests
 
         #endregion
 
-        #region J7 procedures
+        #region Instrument procedures
 
         [Fact]
         public void ExtraDataUpdateSendsTheNewSetTemperature()

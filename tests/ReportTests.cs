@@ -7,7 +7,7 @@ using Xunit;
 namespace MultiskanFC.Tests
 {
     /// <summary>
-    /// J8 reports and J9 error log.
+    /// Reports and the error log.
     /// </summary>
     public class ReportTests
     {

@@ -11,13 +11,13 @@ using Xunit;
 namespace MultiskanFC.Tests
 {
     /// <summary>
-    /// J4 protocol steps and J5 photometric measurement.
+    /// Protocol steps and photometric measurement.
     /// </summary>
     public class StepTests
     {
         private const uint TIMER = Rig.TIMER;
 
-        #region J4 protocol steps
+        #region Protocol steps
 
         [Fact]
         public void ProtocolStepsRunOnTheReaderAndEnd()
@@ -120,7 +120,7 @@ namespace MultiskanFC.Tests
 
         #endregion
 
-        #region J5 photometric measurement
+        #region Photometric measurement
 
         [Fact]
         public void MeasurementReadsEachWellAtEachFilter()
