@@ -537,15 +537,15 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         /// <summary>
         /// Adds a positioning offset.
         /// </summary>
-        /// <param name="method">
-        /// The method.
+        /// <param name="offset">
+        /// The positioning offset.
         /// </param>
         /// <param name="value">
         /// The value.
         /// </param>
-        public void AddPositioningOffset(InstrumentCmdParser.PositioningOffsets method, int value)
+        public void AddPositioningOffset(InstrumentCmdParser.PositioningOffsets offset, int value)
         {
-            this._positioningOffsets[method] = value;
+            this._positioningOffsets[offset] = value;
         }
 
         /// <summary>
@@ -581,15 +581,15 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         /// <summary>
         /// Adds the current step position.
         /// </summary>
-        /// <param name="method">
-        /// The method.
+        /// <param name="position">
+        /// The stepper position.
         /// </param>
         /// <param name="value">
         /// The value.
         /// </param>
-        public void AddCurrentStepPosition(InstrumentCmdParser.CurrentStepPositions method, string value)
+        public void AddCurrentStepPosition(InstrumentCmdParser.CurrentStepPositions position, string value)
         {
-            this._currentStepPositions[method] = value;
+            this._currentStepPositions[position] = value;
         }
 
         /// <summary>
@@ -603,15 +603,15 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         /// <summary>
         /// Adds the temperature AD offsets limits.
         /// </summary>
-        /// <param name="method">
-        /// The method.
+        /// <param name="limit">
+        /// The offset or limit.
         /// </param>
         /// <param name="value">
         /// The value.
         /// </param>
-        public void AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits method, double value)
+        public void AddTemperatureADOffsetsLimits(InstrumentCmdParser.TemperatureADOffsetsLimits limit, double value)
         {
-            this._temperatureADOffsetsLimits[method] = value;
+            this._temperatureADOffsetsLimits[limit] = value;
         }
 
         /// <summary>
@@ -625,15 +625,15 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         /// <summary>
         /// Adds the default plate settle delays.
         /// </summary>
-        /// <param name="method">
-        /// The method.
+        /// <param name="delay">
+        /// The settle delay.
         /// </param>
         /// <param name="value">
         /// The value.
         /// </param>
-        public void AddDefaultPlateSettleDelays(InstrumentCmdParser.DefaultPlateSettleDelays method, uint value)
+        public void AddDefaultPlateSettleDelays(InstrumentCmdParser.DefaultPlateSettleDelays delay, uint value)
         {
-            this._defaultPlateSettleDelays[method] = value;
+            this._defaultPlateSettleDelays[delay] = value;
         }
 
         /// <summary>
@@ -647,15 +647,15 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         /// <summary>
         /// Adds the report statistics.
         /// </summary>
-        /// <param name="method">
-        /// The method.
+        /// <param name="statistic">
+        /// The statistic.
         /// </param>
         /// <param name="value">
         /// The value.
         /// </param>
-        public void AddReportStatistics(InstrumentCmdParser.ReportStatistics method, ulong value)
+        public void AddReportStatistics(InstrumentCmdParser.ReportStatistics statistic, ulong value)
         {
-            this._reportStatistics[method] = value;
+            this._reportStatistics[statistic] = value;
         }
 
         /// <summary>
@@ -723,17 +723,17 @@ namespace Brimerel.MIP.Reader.MultiskanFC.Instrument
         /// <summary>
         /// The add temperature data.
         /// </summary>
-        /// <param name="method">
-        /// The method.
+        /// <param name="element">
+        /// The temperature element.
         /// </param>
         /// <param name="value">
         /// The value.
         /// </param>
         public void AddTemperatureDataElements(
-            InstrumentCmdParser.TemperatureElements method, 
+            InstrumentCmdParser.TemperatureElements element, 
             TemperatureRawData value)
         {
-            this._temperatureDataElements[method] = value;
+            this._temperatureDataElements[element] = value;
         }
 
         public void ClearTemperatureDataElements()
